@@ -21,7 +21,7 @@ public class ControllerDeviceMonitor : MonoBehaviour {
 	void Update () {
         // Does nothing until past controller selection, which relies on the order of the state
         // enum.
-        if (processManager.currentState <= ProcessManager.ProgramState.CONTROLLER_SELECT)
+        if (processManager.currentState <= ConfigState.WAIT_FOR_CONTROLLERS)
         {
             return;
         }

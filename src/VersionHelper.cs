@@ -17,6 +17,11 @@ public class VersionHelper : MonoBehaviour {
     /// </summary>
     static string build = "0";
 
+    /// <summary>
+    /// The metrics endpoint, without its query; the version check and Metrics both call it.
+    /// </summary>
+    public static string metricsURL = "http://www.mrconfig-vendor.example/mixedrealityconfigurator/metrics.php";
+
     public static string Build
     {
         get { return VersionHelper.build; }
@@ -36,7 +41,7 @@ public class VersionHelper : MonoBehaviour {
 
         versionLabel.text = (isBeta ? "(Beta) " : string.Empty) + "Build " + build;
 
-        string url = "http://www.mrconfig-vendor.example/mixedrealityconfigurator/metrics.php?operation=versionCheck";
+        string url = metricsURL + "?operation=versionCheck";
         WWW www = new WWW(url);
         StartCoroutine(waitForRequest(www));
 	}
@@ -44,7 +49,7 @@ public class VersionHelper : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
         // Only show the update button on the main screen.
-        if (processManager.currentState != ProcessManager.ProcessStates.startup && versionUpdateButton.gameObject.activeSelf)
+        if (processManager.currentState != ConfigState.GET_WEBCAM && versionUpdateButton.gameObject.activeSelf)
         {
             versionUpdateButton.gameObject.SetActive(false);
         }
