@@ -114,7 +114,7 @@ namespace UnityEngine
 
         static float Wrap(float degrees) {
             degrees %= 360f;
-            if (degrees < 0) degrees += 360f;
+            if (degrees <= 0) degrees += 360f;
             return degrees >= 359.9999f ? 0f : degrees;
         }
 
