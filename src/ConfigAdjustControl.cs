@@ -124,11 +124,10 @@ public class ConfigAdjustControl : MonoBehaviour {
         {
             // Last minus current, so the camera moves opposite to the hand.
             Vector3 deltaVector = positionLastVector - processManager.HandController.transform.position;
-            // Only positive components are checked, so a large move in the negative direction
-            // passes.
-            if (deltaVector.x > MAX_POSITION_DELTA ||
-                deltaVector.y > MAX_POSITION_DELTA || 
-                deltaVector.z > MAX_POSITION_DELTA)
+            // The size of each component is checked, so a jump in either direction is caught.
+            if (Mathf.Abs(deltaVector.x) > MAX_POSITION_DELTA ||
+                Mathf.Abs(deltaVector.y) > MAX_POSITION_DELTA || 
+                Mathf.Abs(deltaVector.z) > MAX_POSITION_DELTA)
             {
                 isMovingPosition = false;
                 // Pops the state saved at grip-down, which removes that undo entry.
@@ -160,6 +159,7 @@ public class ConfigAdjustControl : MonoBehaviour {
             fovStartingVector = device.transform.pos;
             fovStartingQuaternion = device.transform.rot;
             startingFOV = processManager.monitorCamera.fieldOfView;
+            lastFOVDistance = 0;
             isSlidingFOV = true;
         }
         else if (device.GetPressUp(SteamVR_Controller.ButtonMask.ApplicationMenu))
@@ -170,8 +170,8 @@ public class ConfigAdjustControl : MonoBehaviour {
         if (isSlidingFOV)
         {
             float distance = getRelativeDistance(fovStartingVector, fovStartingQuaternion, device.transform.pos);
-            // Absolute difference from lastFOVDistance. That field is never written in this class,
-            // so the comparison is against 0.
+            // Absolute difference from the previous frame's distance, so only a sudden jump
+            // counts as a tracking issue.
             float deltaChange = distance > lastFOVDistance ? distance - lastFOVDistance : lastFOVDistance - distance;
             if (deltaChange > 0.2f)
             {
@@ -181,6 +181,7 @@ public class ConfigAdjustControl : MonoBehaviour {
                 ControllerUtils.pulseHandMad();
                 return false;
             }
+            lastFOVDistance = distance;
             // Cubing keeps the sign and makes small slides fine and large ones fast. For example
             // 0.05 becomes 1 gives +1°, while 0.1 becomes 2 gives +8°.
             distance = Mathf.Pow(distance * 20, 3);
@@ -277,6 +278,7 @@ public class ConfigAdjustControl : MonoBehaviour {
 
     public void lockError(params ConfigAttribute[] attributes)
     {
+        processManager.showError("Locked: " + string.Join(", ", attributes) + ". Unlock to change.", 3f);
     }
 
     public bool keyCheck()
@@ -503,15 +505,17 @@ public class ConfigAdjustControl : MonoBehaviour {
         {
             if (!modificationMonitor.getLocked(attribute))
             {
-                // This saves every frame the key is held, so each frame becomes its own undo step.
-                configAdjustControl.saveCameraPosition();
+                // Saved only on the first frame of the key press, so a held key makes one undo
+                // step.
+                if (Input.GetKeyDown(positiveKey) || Input.GetKeyDown(negativeKey))
+                {
+                    configAdjustControl.saveCameraPosition();
+                }
                 modificationMonitor.modifyAttribute(attribute, amount);
             }
             else
             {
-                // Reports rotation attributes whichever attribute is actually locked.
-                configAdjustControl.lockError(
-                    ConfigAttribute.RX, ConfigAttribute.RY, ConfigAttribute.RZ);
+                configAdjustControl.lockError(attribute);
             }
         }
     }

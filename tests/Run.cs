@@ -34,6 +34,25 @@ public static class Run
         frames 1
         release 1 grip";
 
+    /// <summary>The adjustment screen, with the camera at (1, 1.5, -0.9) looking along z and the
+    /// hand (device 1) at (2, 1.5, 2).</summary>
+    public const string Adjusting = CameraPointMarked + @"
+        frames 1
+        pose 1 0 1.5 2
+        hold 1 grip
+        frames 1
+        release 1 grip
+        pose 1 2 1.5 2
+        frames 1
+        hold 1 grip
+        frames 1
+        release 1 grip
+        frames 1
+        hold 1 trigger
+        frames 1
+        release 1 trigger
+        frames 1";
+
     public static Scene Script(string script) {
         var scene = new Scene(new StringWriter());
         foreach (string line in script.Split('\n')) scene.Run(line);
