@@ -366,9 +366,9 @@ namespace UnityEngine
         public HeaderAttribute(string header) { }
     }
 
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, Nothing = 4 }
 
     /// <summary>The host's side of the engine: it resets the scene and runs frames.</summary>
     public static class Engine

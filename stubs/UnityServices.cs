@@ -15,7 +15,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, A, D, E, F, G, H, I, J, K, L, O, Q, R, S, T, U, W, Y,
+        A, D, E, F, G, H, I, J, K, L, O, Q, R, S, T, U, W, Y,
         Equals, Minus, LeftShift, RightShift, LeftAlt, RightAlt
     }
 

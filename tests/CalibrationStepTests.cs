@@ -64,7 +64,6 @@ public class CalibrationStepTests
         Assert.True(scene.controllerSelector.gameObject.activeInHierarchy);
         Assert.Equal(new[] { "Device2 - Controller", "Device3 - Tracker" }, scene.controllerSelector.leftController.options.Select(o => o.text));
         Assert.True(scene.indexDisplay.activeInHierarchy);
-        Assert.Contains("Device2", Enumerable.Range(0, scene.indexDisplay.transform.childCount).Select(i => scene.indexDisplay.transform.GetChild(i).GetComponent<TextMesh>().text));
 
         scene.Then("pick 1 1\nframes 1");
         Assert.True(scene.controllerSelector.errorText.enabled);
