@@ -219,6 +219,11 @@ public class Scene
 
     static string N(float f) { return f.ToString("F3", CultureInfo.InvariantCulture); }
 
+    static string Size(Component c) {
+        Vector2 size = c.GetComponent<RectTransform>().sizeDelta;
+        return N(size.x) + "x" + N(size.y);
+    }
+
     static string Shown(GameObject go) { return go.activeInHierarchy ? "shown" : "hidden"; }
 
     static string Name(Component c) { return c == null ? "none" : c.name; }
@@ -232,7 +237,7 @@ public class Scene
             case "error": return processManager.errorText.gameObject.activeSelf ? processManager.errorText.text.Replace("\n", " | ") : "none";
             case "instructions": return Shown(instructionPanel) + " " + V(instructionPanel.transform.position);
             case "webcam":
-                return Playing(webcamDisplay.webcamTexture) + " " + N(((RectTransform)webcamDisplay.transform).sizeDelta.x) + "x" + N(((RectTransform)webcamDisplay.transform).sizeDelta.y);
+                return Playing(webcamDisplay.webcamTexture) + " " + Size(webcamDisplay);
             case "selector":
                 return Shown(controllerSelector.gameObject) + " options [" + string.Join("; ", controllerSelector.leftController.options.Select(o => o.text))
                     + "] error " + (controllerSelector.errorText.enabled ? "shown" : "hidden");
@@ -260,13 +265,12 @@ public class Scene
                 return string.Join(" ", Enumerable.Range(0, SteamVR_Controller.SlotCount).Where(i => SteamVR.connected[i]).Select(i => i + ":" + SteamVR_Controller.Input(i).hapticPulses));
             case "capture":
                 Texture copied = captureCopy.material.mainTexture;
-                return "preview " + Playing(capturePreview.webcamTexture) + " " + N(capturePreview.GetComponent<RectTransform>().sizeDelta.x) + "x" + N(capturePreview.GetComponent<RectTransform>().sizeDelta.y)
+                return "preview " + Playing(capturePreview.webcamTexture) + " " + Size(capturePreview)
                     + ", copy " + (copied == null ? "none" : copied == capturePreview.webcamTexture ? "the preview's texture" : "another texture")
                     + ", webcam preview " + webcamPreview.webCamTexture.deviceName + (webcamPreview.webCamTexture.isPlaying ? " playing" : " stopped");
             case "screen":
                 Texture shot = screen.material.mainTexture;
-                RectTransform c = canvas.GetComponent<RectTransform>();
-                return "texture " + (shot == null ? "none" : shot.width + "x" + shot.height) + ", canvas " + N(c.sizeDelta.x) + "x" + N(c.sizeDelta.y);
+                return "texture " + (shot == null ? "none" : shot.width + "x" + shot.height) + ", canvas " + Size(canvas.transform);
             default: throw new ArgumentException("nothing to show named " + what);
         }
     }
