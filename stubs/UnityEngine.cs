@@ -71,13 +71,7 @@ namespace UnityEngine
         }
 
         public static T FindObjectOfType<T>() where T : Object {
-            foreach (GameObject go in Engine.objects) {
-                if (!go.activeInHierarchy) continue;
-                foreach (Component c in go.components) {
-                    if (c is T found) return found;
-                }
-            }
-            return null;
+            return Engine.objects.Where(go => go.activeInHierarchy).Select(go => go.GetComponent<T>()).FirstOrDefault(c => (object)c != null);
         }
     }
 

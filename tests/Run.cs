@@ -53,11 +53,7 @@ public static class Run
         release 1 trigger
         frames 1";
 
-    public static Scene Script(string script) {
-        var scene = new Scene(new StringWriter());
-        foreach (string line in script.Split('\n')) scene.Run(line);
-        return scene;
-    }
+    public static Scene Script(string script) { return new Scene(new StringWriter()).Then(script); }
 
     public static Scene Then(this Scene scene, string script) {
         foreach (string line in script.Split('\n')) scene.Run(line);
