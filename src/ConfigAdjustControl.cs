@@ -229,6 +229,7 @@ public class ConfigAdjustControl : MonoBehaviour {
             saveCameraPosition();
             startingController = processManager.HandController.transform.rotation;
             startingCamera = processManager.monitorCamera.transform.rotation;
+            lastAngleChange = 0;
             isRotating = true;
         }
         else if (device.GetPressUp(SteamVR_Controller.ButtonMask.Trigger))

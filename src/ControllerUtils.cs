@@ -56,8 +56,12 @@ public class ControllerUtils : Singleton<ControllerUtils>
         for (float i = 0; i < length; i += Time.deltaTime)
         {
             // A pulse is sent every frame for the length, with the duration from 0 to 3999 set by
-            // strength. getHandDevice can return null, and the call then fails.
-            getHandDevice().TriggerHapticPulse((ushort)Mathf.Lerp(0, 3999f, strength), Valve.VR.EVRButtonId.k_EButton_Axis0);
+            // strength. None is sent while no hand controller is assigned.
+            SteamVR_Controller.Device device = getHandDevice();
+            if (device != null)
+            {
+                device.TriggerHapticPulse((ushort)Mathf.Lerp(0, 3999f, strength), Valve.VR.EVRButtonId.k_EButton_Axis0);
+            }
             yield return null;
         }
     }

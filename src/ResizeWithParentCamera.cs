@@ -20,6 +20,11 @@ public class ResizeWithParentCamera : MonoBehaviour {
         webcamTexture.Play();
     }
 
+    // The capture device is released with this object.
+    private void OnDestroy() {
+        webcamTexture.Stop();
+    }
+
     // Update is called once per frame
     private void Update() {
 

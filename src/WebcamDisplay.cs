@@ -37,6 +37,7 @@ public class WebcamDisplay : MonoBehaviour {
 		{
 			webcamTexture.Stop();
 			Debug.Log("Stoping Webcam: " + webcamTexture.name);
+			Destroy(webcamTexture);
 			rawimage.enabled = false;
 		}
 	}

@@ -19,4 +19,10 @@ public class WebcamPreview : MonoBehaviour
         transform.GetComponent<Renderer>().material.mainTexture = webCamTexture;
         webCamTexture.Play();
     }
+
+    // The capture device is released with this object.
+    void OnDestroy()
+    {
+        webCamTexture.Stop();
+    }
 }

@@ -24,6 +24,9 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) { return !(a == b); }
 
+        /// <summary>Marks the object destroyed, so it compares equal to null from then on.</summary>
+        public static void Destroy(Object obj) { if ((object)obj != null) obj.destroyed = true; }
+
         /// <summary>Copies a GameObject with its children and components; references inside the
         /// copy point at the copy.</summary>
         public static T Instantiate<T>(T original) where T : Object {

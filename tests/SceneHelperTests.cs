@@ -37,6 +37,7 @@ public class SceneHelperTests
         Assert.Same(first, scene.screen.material.mainTexture);
         scene.Then("frames 1");
         Assert.NotSame(first, scene.screen.material.mainTexture);
+        Assert.True(first == null);
     }
 
     [Fact]
