@@ -19,10 +19,10 @@ public class AspectRatioLock : MonoBehaviour {
 		}
 
 		lastAspect = currentAspect;
-		var inverseRatio = RatioWidth / RatioHeight;
+		var targetRatio = RatioWidth / RatioHeight;
 		// Above 1 the screen is wider than the target ratio. For example 1920x1200 gives 1.6 /
 		// 1.778 = 0.9, which letterboxes to 90% height starting at y 0.05.
-		var aspectRatio = currentAspect / inverseRatio;
+		var aspectRatio = currentAspect / targetRatio;
 
 		Camera camera = GetComponent<Camera>();
 
